@@ -41,7 +41,6 @@ using Il2CppMultiplayer.Scripts.Utils.Network;
 using Il2CppMultiplayer.Scripts.Utils.Network.Messages;
 using Il2CppMultiplayer.ThirdParty.AutoMirror.Mirror;
 using MelonLoader;
-using SwarmKit.Data.Models;
 using SwarmKit.Data.Services;
 using SwarmKit.Services;
 using SwarmKit.WaveEditor.Patches.Gameplay;
