@@ -12,7 +12,9 @@ public static class Exporter
     /// </summary>
     public static string CreateOutputDirectory(string kind)
     {
-        var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "TemtemSwarm Modding");
+        // DoNotVerify: the Documents folder is created below if the user has none yet.
+        var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify);
+        var root = Path.Combine(documents, "TemtemSwarm Modding");
         var name = $"{kind} {DateTime.Now:yyyy-MM-dd HH.mm.ss}";
         var dir = Path.Combine(root, name);
         for (var n = 2; Directory.Exists(dir); n++)

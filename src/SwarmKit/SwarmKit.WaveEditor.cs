@@ -89,12 +89,14 @@ public sealed class WaveEditorMod : MelonMod
         {
             _reloadPending = false;
             SwarmKitLog.Info($"{stages.Count} stage(s) loaded: {string.Join(", ", stages.Select(s => s.stageName))}.");
-            Reload();
+            // Before the overrides apply, the stages still run their original waves.
             if (ExportOnStart.Value && !_exported)
             {
                 _exported = true;
                 WaveOverrideService.ExportAll();
             }
+
+            Reload();
         }
 
         _banner.Refresh();

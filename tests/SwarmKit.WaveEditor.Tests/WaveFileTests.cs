@@ -81,7 +81,7 @@ public sealed class WaveFileTests : GameTest
         Reload();
         Reload();
 
-        var exported = Directory.GetFiles(Path.Combine(Folder, "TemtemSwarm Modding"), "*.waves.json", SearchOption.AllDirectories);
+        var exported = Directory.GetFiles(Path.Combine(Folder, "Documents", "TemtemSwarm Modding"), "*.waves.json", SearchOption.AllDirectories);
         Assert.Equal(new[] { "Cipanku.waves.json", "Tucma.waves.json" }, exported.Select(Path.GetFileName).Order());
         var cipanku = WaveFile.Load(exported.First(f => f.EndsWith("Cipanku.waves.json")), out var issue);
         Assert.Null(issue);
