@@ -1,9 +1,10 @@
 /*
  * The game the tests play in, as the example hosts it: one game folder for the test run, made the
- * current directory before the mod loads; the mod loaded once, the stand-in content loaded and the
+ * current directory before the mod loads, in English; the mod loaded once, the stand-in content loaded and the
  * stage selector open. Each test starts from an empty waves folder, default options and a menu
  * scene, with the console captured in Log.
  */
+using System.Globalization;
 using Il2CppContent.Scripts.Data_Management.Collectibles;
 using Il2CppContent.Scripts.Data_Management.Services;
 using Il2CppContent.Scripts.Data_Management.Stages;
@@ -29,6 +30,8 @@ public abstract class GameTest
     {
         Console.SetOut(StartLog);
         Environment.SetEnvironmentVariable("HOME", Folder);
+        Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Mod = (WaveEditorMod)Host.Start(Folder);
         GameContent.Load();
         Menu = StageSelectorMenu.Open();

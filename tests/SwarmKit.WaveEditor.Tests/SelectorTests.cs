@@ -60,7 +60,7 @@ public sealed class SelectorTests : GameTest
         }
         finally
         {
-            Environment.SetEnvironmentVariable("LANG", null);
+            Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
         }
 
         Mod.OnSceneWasLoaded(2, "Battle");
