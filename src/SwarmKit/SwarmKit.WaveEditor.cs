@@ -84,8 +84,7 @@ public sealed class WaveEditorMod : MelonMod
 
     public override void OnUpdate()
     {
-        var stages = _reloadPending ? GameDb.AllStages : Array.Empty<Il2CppContent.Scripts.Data_Management.Stages.StageSo>();
-        if (stages.Count > 0)
+        if (_reloadPending && GameDb.AllStages is { Count: > 0 } stages)
         {
             _reloadPending = false;
             SwarmKitLog.Info($"{stages.Count} stage(s) loaded: {string.Join(", ", stages.Select(s => s.stageName))}.");
