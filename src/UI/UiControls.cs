@@ -24,10 +24,7 @@ public static class UiControls
         var control = button.AddComponent<UnityEngine.UI.Button>();
         control.targetGraphic = UiBuilder.AddBackground(button, ButtonColor);
         control.onClick.AddListener(onClick);
-        var label = UiBuilder.AddLabel(button.transform, "Label", text, GameStyle.Text, GameStyle.FontSize - 2, TextAlignmentOptions.Center);
-        label.rectTransform.anchorMin = Vector2.zero;
-        label.rectTransform.anchorMax = Vector2.one;
-        label.rectTransform.offsetMin = label.rectTransform.offsetMax = Vector2.zero;
+        Fill(UiBuilder.AddLabel(button.transform, "Label", text, GameStyle.Text, GameStyle.FontSize - 2, TextAlignmentOptions.Center).rectTransform);
         return button;
     }
 
@@ -55,10 +52,7 @@ public static class UiControls
     public static Transform ScrollView(Transform parent, string name)
     {
         var view = UiBuilder.CreateChild(parent, name);
-        var viewport = view.GetComponent<RectTransform>();
-        viewport.anchorMin = Vector2.zero;
-        viewport.anchorMax = Vector2.one;
-        viewport.offsetMin = viewport.offsetMax = Vector2.zero;
+        var viewport = Fill(view.GetComponent<RectTransform>());
         UiBuilder.AddBackground(view, Color.clear);
         var content = TopBand(UiBuilder.CreateChild(view.transform, "Content"), 0);
         var scroll = view.AddComponent<ScrollRect>();
@@ -86,6 +80,15 @@ public static class UiControls
             child.SetParent(null);
             Object.Destroy(child.gameObject);
         }
+    }
+
+    /// <summary>Stretches the rect over its whole parent.</summary>
+    private static RectTransform Fill(RectTransform rect)
+    {
+        rect.anchorMin = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.offsetMin = rect.offsetMax = Vector2.zero;
+        return rect;
     }
 
     /// <summary>Anchors the object's rect along its parent's top edge, the given height tall.</summary>
