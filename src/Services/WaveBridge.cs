@@ -25,6 +25,12 @@ namespace SwarmKit.WaveEditor.Services;
 /// </summary>
 public static class WaveBridge
 {
+    /// <summary>Bundles built since the reload began; each one's number gives its elements their own IDs.</summary>
+    private static int _built;
+
+    /// <summary>Numbers bundles from 0 again, when a reload forgets every element's effect.</summary>
+    internal static void ResetIds() => _built = 0;
+
     /// <summary>
     /// Returns null when the bundle object cannot be created, leaving written untouched. Otherwise
     /// written grows by one for every wave object created across both lists.
@@ -33,11 +39,12 @@ public static class WaveBridge
     {
         var content = ScriptableObject.CreateInstance<WaveBundleSo>();
         if (content == null) { warn($"bundle {bundle.Id}: cannot create."); return null; }
+        var number = _built++;
         content.hideFlags = HideFlags.HideAndDontSave;
         content.name = $"SwarmKit_Bundle_{bundle.Id}";
         content.id = bundle.Id;
-        content.waves = BuildWaves(bundle.Waves, StageSo.GameMode.normal, warn, ref written, bundle.Id);
-        content.endlessWaves = BuildWaves(bundle.EndlessWaves, StageSo.GameMode.endless, warn, ref written, bundle.Id);
+        content.waves = BuildWaves(bundle.Waves, StageSo.GameMode.normal, warn, ref written, number);
+        content.endlessWaves = BuildWaves(bundle.EndlessWaves, StageSo.GameMode.endless, warn, ref written, number);
         return content;
     }
 
@@ -46,7 +53,7 @@ public static class WaveBridge
     /// and endless waves of the same bundle in separate ID ranges.
     /// </summary>
     private static Il2CppSystem.Collections.Generic.List<WaveSo> BuildWaves(
-        List<Wave> source, StageSo.GameMode mode, Action<string> warn, ref int written, int bundleId)
+        List<Wave> source, StageSo.GameMode mode, Action<string> warn, ref int written, int bundleNumber)
     {
         var waves = new Il2CppSystem.Collections.Generic.List<WaveSo>();
         foreach (var wave in source)
@@ -68,12 +75,14 @@ public static class WaveBridge
                 summonerElements = new Il2CppSystem.Collections.Generic.List<SummonerElementData>()
             };
 
-            // Every bundle/mode pair gets its own block of one million, each wave a block of 1000
-            // inside it, and elements count up from 1. Rounds come first, then summoners, all
-            // sharing one counter. For example, bundle 2, endless, wave 3 gives (2×2 + 1 + 1) ×
-            // 1000000 + 3 × 1000 + 1 = 6003001, and the next element 6003002. IDs stay distinct
-            // while wave ids are below 1000 and a wave has fewer than 1000 elements.
-            int id = (bundleId * 2 + (mode == StageSo.GameMode.endless ? 1 : 0) + 1) * 1000000 + wave.Id * 1000 + 1;
+            // Every bundle built in one reload, whatever its file, stage or id, has its own number,
+            // from 0; every number/mode pair gets its own block of one million, each wave a block
+            // of 1000 inside it, and elements count up from 1. Rounds come first, then summoners,
+            // all sharing one counter. For example, bundle number 2, endless, wave 3 gives
+            // (2×2 + 1 + 1) × 1000000 + 3 × 1000 + 1 = 6003001, and the next element 6003002. IDs
+            // stay distinct over the reload while wave ids are below 1000, a wave has fewer than
+            // 1000 elements and the reload builds fewer than 1000 bundles.
+            int id = (bundleNumber * 2 + (mode == StageSo.GameMode.endless ? 1 : 0) + 1) * 1000000 + wave.Id * 1000 + 1;
             foreach (var round in wave.Rounds)
             {
                 // The counter advances even when the element is rejected, so dropped elements

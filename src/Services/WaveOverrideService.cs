@@ -183,6 +183,7 @@ public static class WaveOverrideService
         AllBundles.Clear();
 
         ElementEffects.Reset();
+        WaveBridge.ResetIds();
         // Every stage returns to its originals before any file is read, so an override deleted
         // from disk or disabled stops applying on this very reload.
         Restore(GameDb.AllStages);

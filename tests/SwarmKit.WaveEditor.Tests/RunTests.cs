@@ -67,6 +67,29 @@ public sealed class RunTests : GameTest
     [Theory]
     [InlineData(1)]
     [InlineData(2)]
+    public void ElementEffects_StayWithTheirElementWhateverOtherFilesAndStagesTheReloadBuilds(int players)
+    {
+        var luma = new[] { ("Mimit", 3, 0), ("Mimit", 3, 0) };
+        Write("cipanku.json", Section("Cipanku", Bundle(0, """{ "tem": "Mimit", "units": 2, "skin": "Luma", "glitchDrops": 3 }""")));
+        Write("tucma.json", Section("Tucma", Bundle(0, """{ "tem": "Ganki", "units": 5 }""")));
+        Reload();
+
+        BattleRun.Play(Cipanku, players);
+        Assert.Equal(luma, CollectibleDropper.Dropped);
+        CollectibleDropper.Dropped.Clear();
+        Assert.All(BattleRun.Play(Stage("Tucma"), players).Pool.Dead.Where(e => e.name == "Ganki"), e => Assert.Equal(TemSo.SkinType.Normal, e.SkinType));
+        Assert.Empty(CollectibleDropper.Dropped);
+
+        // A second Cipanku file's bundle 0 is played under id 1; whichever bundle the run draws keeps its own effect.
+        Write("other.json", Section("Cipanku", Bundle(0, """{ "tem": "Mimit", "units": 1, "xpDrops": 4 }"""), replace: false));
+        Reload();
+        BattleRun.Play(Cipanku, players);
+        Assert.Equal(Cipanku.CurrentBundle!.id == 0 ? luma : new[] { ("Mimit", 0, 4) }, CollectibleDropper.Dropped);
+    }
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
     public void ElementContext_IsPutBackAfterAStepThatThrows(int players)
     {
         var spawner = players == 1 ? (SpawnerBase)new GameObject("s").AddComponent<EnemySpawner>() : new GameObject("s").AddComponent<EnemySpawnerCoop>();
