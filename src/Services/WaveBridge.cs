@@ -156,7 +156,7 @@ public static class WaveBridge
         // Tries the enum name first, ignoring case. Otherwise it tries a plain number, accepted
         // only if that number is a defined enum value. On failure, tem is left at its default
         // value.
-        if (Enum.TryParse(value, ignoreCase: true, out tem)) return true;
+        if (Enum.TryParse(value, ignoreCase: true, out tem) && Enum.IsDefined(tem)) return true;
         if (int.TryParse(value, out int id) && Enum.IsDefined(typeof(TemEnumHandler.TemEnum), id))
         { tem = (TemEnumHandler.TemEnum)id; return true; }
         tem = default;

@@ -32,7 +32,7 @@ public sealed class WaveFileTests : GameTest
     [Fact]
     public void Load_ExtendsReplacesOnceRenumbersAndSkipsWhatIsWrong()
     {
-        Write("a.json", Section("Cipanku", $$"""{{Bundle(1)}}, {{Bundle(5)}}, {{Bundle(7, """{ "tem": "Nobody", "units": 1 }, { "tem": "2", "units": 1 }""")}}""", replace: false));
+        Write("a.json", Section("Cipanku", $$"""{{Bundle(1)}}, {{Bundle(5)}}, {{Bundle(7, """{ "tem": "Nobody", "units": 1 }, { "tem": "7", "units": 1 }, { "tem": "2", "units": 1 }""")}}""", replace: false));
         Write("b.json", Section("Cipanku", Bundle(1), replace: false));
         Write("c.json", Section("Atlantis", Bundle(0)), Section("tucma", Bundle(3)));
         Write("d.json", Section("Cipanku", Bundle(9, """{ "tem": "Mimit", "units": 0 }""")));
@@ -44,6 +44,7 @@ public sealed class WaveFileTests : GameTest
         Assert.Equal(new[] { 3 }, BundleIds(Stage("Tucma")));
         Assert.Equal(new[]
         {
+            "a.json / Cipanku: unknown Temtem: '7'",
             "a.json / Cipanku: unknown Temtem: 'Nobody'",
             "b.json / Cipanku: bundle 1 already taken by another file, played under id 8.",
             "c.json: unknown stage 'Atlantis' — possible values: Cipanku, Tucma",
