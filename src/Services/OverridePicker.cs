@@ -200,6 +200,7 @@ internal sealed class OverridePicker : IDisposable
 
         try
         {
+            _built = default; // new, empty rows: the next open fills them whatever the key
             var assembly = typeof(OverridePicker).Assembly;
             _checkHover = UiImages.LoadSprite(assembly, "check_hover.png");
             _checkOn = UiImages.LoadSprite(assembly, "check_on.png");

@@ -6,6 +6,7 @@ using Il2CppContent.Scripts.Zenject.Systems.Stages.Systems;
 using Il2CppTMPro;
 using MelonLoader;
 using SwarmKit.Services;
+using SwarmKit.UI.Services;
 using SwarmKit.WaveEditor.Services;
 using UnityEngine;
 using UnityEngine.UI;
@@ -106,8 +107,11 @@ public sealed class SelectorTests : GameTest
         Assert.Equal("Wave overrides (3/3)", Caption);
 
         Click("Wave overrides");
-        Assert.Equal(new[] { "one.json", "two.json", "Bundle 0 — 1 wave(s), 00:00", "Bundle 1 — 1 wave(s), 00:00" },
-            Buttons().Where(b => b.Button.name == "Row").Select(b => b.Text));
+        var rows = new[] { "one.json", "two.json", "Bundle 0 — 1 wave(s), 00:00", "Bundle 1 — 1 wave(s), 00:00" };
+        Assert.Equal(rows, Buttons().Where(b => b.Button.name == "Row").Select(b => b.Text));
+        Object.Destroy(UiBuilder.Canvas); // the open window is built again, filled
+        Host.Frames(Mod, 1);
+        Assert.Equal(rows, Buttons().Where(b => b.Button.name == "Row").Select(b => b.Text));
 
         var generation = WaveOverrideService.Generation;
         Click("Bundle 1");
