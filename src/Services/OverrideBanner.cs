@@ -111,15 +111,15 @@ public sealed class OverrideBanner : IDisposable
         // Icon, a 6 px gap and the plate are centred as one group: on a 1920 wide screen with a
         // 300 wide plate, left = (1920 - 44 - 6 - 300) / 2 = 785, and the plate starts at 835.
         var left = (Screen.width - iconSize - 6f - width) / 2f;
-        var text_ = new Rect(left + iconSize + 6f, 4f, width, Height);
+        var plateRect = new Rect(left + iconSize + 6f, 4f, width, Height);
         // GUI.backgroundColor is shared IMGUI state, so it is put back after the label and later
         // GUI drawing is not tinted.
         var wasColor = GUI.backgroundColor;
         GUI.backgroundColor = PlateColor;
-        GUI.Label(text_, text, _style);
+        GUI.Label(plateRect, text, _style);
         GUI.backgroundColor = wasColor;
         // The icon stands left of the plate, centred on it vertically.
-        GUI.DrawTexture(new Rect(left, text_.center.y - iconSize / 2f, iconSize, iconSize), _icon);
+        GUI.DrawTexture(new Rect(left, plateRect.center.y - iconSize / 2f, iconSize, iconSize), _icon);
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ public sealed class OverrideBanner : IDisposable
     /// <summary>
     /// The stage at the carousel's selected index, or null when it cannot be read.
     /// </summary>
-    private String? LiveStage()
+    private string? LiveStage()
     {
         // Any exception while reading the carousel counts as unknown, so ComputeText falls back to
         // CenteredStage and then the current stage.
