@@ -33,7 +33,7 @@ internal static class StatFx
             if (current <= 0f) continue;
             float delta = current * boost;
             enemy.AddModifier(Modifier.Create(stat, delta, Modifier.ModifierMode.additive));
-            if (stat == StatSo.StatType.HP && delta > 0f) ((Enemy)enemy).Heal(delta);
+            if (stat == StatSo.StatType.HP && delta > 0f) enemy.Heal(delta);
             changes.Add($"{stat} {current:0.#} → {enemy.GetStatByType(stat):0.#}");
         }
         return changes;
