@@ -33,11 +33,11 @@ internal static class WaveBoost
 
     private static void Postfix(EnemyPool.EnemySpawnData spawnData, EnemyTem __result) => Apply(spawnData, __result);
 
-    internal static void Apply(EnemyPool.EnemySpawnData spawnData, EnemyTem __result)
+    internal static void Apply(EnemyPool.EnemySpawnData spawnData, EnemyTem enemy)
     {
         try
         {
-            if (__result == null || spawnData.Tem == null) return;
+            if (enemy == null || spawnData.Tem == null) return;
             if (spawnData.Tem.category != EnemyTemSo.EnemyCategory.Enemy) return;    // common only
             var state = WaveOverrideService.StateOf(Game.CurrentStage);
             if (state == null) return;
@@ -55,7 +55,7 @@ internal static class WaveBoost
                 // The format writes 0.25 as "+25%" and -0.5 as "-50%".
                 SwarmKitLog.Info($"Waves: at {Game.ElapsedTime:0}s, ordinary enemies {boost * 100:+0.#;-0.#}% (health and damage).");
             }
-            StatFx.Add(__result, boost);
+            StatFx.Add(enemy, boost);
         }
         catch (Exception ex) { SwarmKitLog.Error(nameof(WaveBoost), ex); }
     }

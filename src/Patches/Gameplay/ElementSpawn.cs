@@ -52,22 +52,22 @@ internal static class ElementSpawn
         catch (System.Exception ex) { SwarmKitLog.Error(nameof(ElementSpawn) + " (prefix)", ex); }
     }
 
-    internal static void After(EnemyTem __result)
+    internal static void After(EnemyTem enemy)
     {
         var fx = _fx;
         // Cleared before any early return, so the next spawn starts without an effect.
         _fx = null;
-        if (__result == null) return;
+        if (enemy == null) return;
         try
         {
             // Runs even when fx is null, with zero drops, so every spawned enemy is tagged.
-            ElementEffects.Tag(__result, fx?.GlitchDrops ?? 0, fx?.XpDrops ?? 0);
+            ElementEffects.Tag(enemy, fx?.GlitchDrops ?? 0, fx?.XpDrops ?? 0);
             if (fx == null) return;
             // The entries in changed are only listed in the log; when it is empty, that part is
             // left out.
-            var changed = StatFx.Add(__result, fx.StatBoost);
+            var changed = StatFx.Add(enemy, fx.StatBoost);
             SwarmKitLog.Info(
-                $"Round: {__result.name} (skin {__result.SkinType}" +
+                $"Round: {enemy.name} (skin {enemy.SkinType}" +
                 (changed.Count > 0 ? ", " + string.Join(", ", changed) : "") +
                 (fx.GlitchDrops > 0 ? $", {fx.GlitchDrops} glitch(es) on death" : "") +
                 (fx.XpDrops > 0 ? $", {fx.XpDrops} XP orb(s) on death" : "") +
