@@ -32,7 +32,7 @@ namespace SwarmKit.WaveEditor.Services;
 internal sealed class OverridePicker : IDisposable
 {
     private const float RowHeight = 32f;
-    private const float Check = 26f;
+    private const float CheckSize = 26f;
     private const float Width = 460f;
     /// <summary>
     /// Also used by Fill to budget the window's height below this offset.
@@ -48,7 +48,7 @@ internal sealed class OverridePicker : IDisposable
     /// Its revision of -1 can never equal _revision, which starts at 0 and only counts up, so the
     /// first Tick always computes the bundles.
     /// </summary>
-    private System.ValueTuple<string?, int, bool, int> _bundlesKey = ("\0", -1, false, -1);
+    private (string? stage, int generation, bool simulate, int revision) _bundlesKey = ("\0", -1, false, -1);
     private List<OverrideBundle> _bundles = new();
     private string _caption = "";
     private const string SimulatedPrefix = "simulation-";
@@ -69,7 +69,7 @@ internal sealed class OverridePicker : IDisposable
     private Transform? _list;
     private Action? _tickClose; // the close button's per-frame re-anchoring while the window is open
     // The check box's sprites: empty and ticked.
-    private Sprite? _checkHover, _checkOn;
+    private Sprite? _checkOff, _checkOn;
     /// <summary>
     /// Flipped by the button, cleared by the close button and whenever the stage has no bundles.
     /// </summary>
@@ -109,11 +109,11 @@ internal sealed class OverridePicker : IDisposable
 
     public void Tick(string? stage)
     {
-        var key = (stage, WaveOverrideService.Generation, _simulate(), _revision);
+        var key = (stage, WaveOverrideService.Generation, simulate: _simulate(), _revision);
         if (key != _bundlesKey)
         {
             _bundlesKey = key;
-            _bundles = Bundles(stage, key.Item3);
+            _bundles = Bundles(stage, key.simulate);
             // The caption shows how many bundles pass IsOn out of the total.
             _caption = WaveEditorTexts.PickerButton(_bundles.Count(IsOn), _bundles.Count);
         }
@@ -202,7 +202,7 @@ internal sealed class OverridePicker : IDisposable
         {
             _built = default; // new, empty rows: the next open fills them whatever the key
             var assembly = typeof(OverridePicker).Assembly;
-            _checkHover = UiImages.LoadSprite(assembly, "check_hover.png");
+            _checkOff = UiImages.LoadSprite(assembly, "check_hover.png");
             _checkOn = UiImages.LoadSprite(assembly, "check_on.png");
             _root = UiBuilder.CreateChild(UiBuilder.Canvas.transform, "SwarmKit.WaveEditor.Overrides");
             Stretch(_root.GetComponent<RectTransform>(), 0, 0, 0, 0);
@@ -308,16 +308,16 @@ internal sealed class OverridePicker : IDisposable
         var checkRect = checkObject.GetComponent<RectTransform>();
         checkRect.pivot = new Vector2(0, 0.5f);
         checkRect.anchorMax = checkRect.anchorMin = new Vector2(0, 0.5f);
-        checkRect.sizeDelta = new Vector2(Check, Check);
+        checkRect.sizeDelta = new Vector2(CheckSize, CheckSize);
         checkRect.anchoredPosition = new Vector2(indent, 0);
         var check = checkObject.AddComponent<Image>();
         // The empty sprite for off, the ticked one for on.
-        check.sprite = on ? _checkOn : _checkHover;
+        check.sprite = on ? _checkOn : _checkOff;
         check.raycastTarget = false;
 
         var label = UiBuilder.AddLabel(row.transform, "Label", text, GameStyle.Text, GameStyle.FontSize - 2, TextAlignmentOptions.MidlineLeft);
         label.raycastTarget = false; // the row's button takes the clicks, not the label
-        Stretch(label.rectTransform, indent + Check + 10, 4, 0, 0);
+        Stretch(label.rectTransform, indent + CheckSize + 10, 4, 0, 0);
 
         var button = row.AddComponent<Button>();
         // The button tints the check mark, not the row, so only the mark dims at rest and lights
