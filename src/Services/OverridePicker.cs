@@ -117,10 +117,9 @@ internal sealed class OverridePicker : IDisposable
             // The caption shows how many bundles pass IsOn out of the total.
             _caption = WaveEditorTexts.PickerButton(_bundles.Count(IsOn), _bundles.Count);
         }
-        var bundles = _bundles;
         // With no bundles the picker hides itself and closes, so it does not reopen by itself on
         // the next stage that has some.
-        if (bundles.Count == 0)
+        if (_bundles.Count == 0)
         {
             _open = false;
             if (_root != null)
@@ -163,7 +162,7 @@ internal sealed class OverridePicker : IDisposable
         }
 
         _built = key;
-        Fill(stage, bundles, bundles.Count(IsOn));
+        Fill(stage, _bundles, _bundles.Count(IsOn));
     }
 
     private List<OverrideBundle> Bundles(string? stage, bool simulate)
@@ -214,7 +213,7 @@ internal sealed class OverridePicker : IDisposable
 
             _window = UiBuilder.CreateChild(_root.transform, "Window");
             // The height of 200 is a placeholder until Fill sizes the window to its rows.
-            _windowRect = TopRight(_window.GetComponent<RectTransform>(), new Vector2(Width, 200), new Vector2(-24, -112));
+            _windowRect = TopRight(_window.GetComponent<RectTransform>(), new Vector2(Width, 200), new Vector2(-24, -Top));
             UiSkin.Apply(UiBuilder.AddBackground(_window, Color.white), UiSkin.Window);
 
             _title = UiBuilder.AddLabel(_window.transform, "Title", "", GameStyle.Accent, GameStyle.FontSize + 2, TextAlignmentOptions.Center);
