@@ -153,12 +153,9 @@ public static class WaveBridge
     /// <summary>Temtem du jeu par son nom (enum) ou son id numérique.</summary>
     public static bool TryParseTem(string value, out TemEnumHandler.TemEnum tem)
     {
-        // Tries the enum name first, ignoring case. Otherwise it tries a plain number, accepted
-        // only if that number is a defined enum value. On failure, tem is left at its default
-        // value.
+        // Enum.TryParse takes the enum name, ignoring case, or a plain number; either is accepted
+        // only if it is a defined enum value. On failure, tem is left at its default value.
         if (Enum.TryParse(value, ignoreCase: true, out tem) && Enum.IsDefined(tem)) return true;
-        if (int.TryParse(value, out int id) && Enum.IsDefined(typeof(TemEnumHandler.TemEnum), id))
-        { tem = (TemEnumHandler.TemEnum)id; return true; }
         tem = default;
         return false;
     }
